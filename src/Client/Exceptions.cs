@@ -1,0 +1,21 @@
+using System;
+using System.Net;
+using Autodesk.RevitServer.Versioning.Client;
+using Autodesk.Bcg.Http;
+
+namespace Autodesk.RevitServer.Versioning.Client
+{
+    internal static class Exceptions
+    {
+        public static Exception InvalidOperation(string msg)
+        {
+            return new InvalidOperationException(msg);
+        }
+
+        // Create an exception based off an HTTP status code
+        public static Exception HttpRequestStatus(HttpStatusCode statusCode)
+        {
+            return new HttpRequestStatusException(statusCode);
+        }
+    }
+}
