@@ -1,6 +1,6 @@
 using System;
 using System.Net.Http;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Unity.Configuration;
 using System.Configuration;
 using Autodesk.Bcg.Http;
