@@ -164,6 +164,11 @@ namespace Autodesk.RevitServer.Versioning.Client
 
             requestMessage.Headers.Add(HttpClientHelper.HeaderXAdsCorrelationId, signedRequestId);
 
+            if (VersioningClientFactory.ApiVersion != null)
+            {
+                requestMessage.Headers.Add(HttpClientHelper.HeaderXAdsVersion, VersioningClientFactory.ApiVersion);
+            }
+
             requestMessage.Headers.Authorization = AuthenticationHeaderValue.Parse(signedRequest);
         }
     }
