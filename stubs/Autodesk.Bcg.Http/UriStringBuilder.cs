@@ -31,7 +31,7 @@ namespace Autodesk.Bcg.Http
         public IList<string> PathComponents { get; } = new List<string>();
 
         /// <summary>
-        /// Gets the query parameters by name, in the order they were added.
+        /// Gets the query parameters by name, each name and value escaped.
         /// </summary>
         public IDictionary<string, string> QueryComponents { get; } = new Dictionary<string, string>();
 
