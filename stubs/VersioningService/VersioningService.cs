@@ -106,8 +106,8 @@ namespace Autodesk.RevitServer.Versioning.Service
         private int Route(string method, string[] s, NameValueCollection query, string user, out object body)
         {
             body = null;
-            var project = s.Length < 5 || s[0] != "projects" || s[2] != "models" ? Guid.Empty : Guid.Parse(s[1]);
-            if (!this.projects.TryGetValue(project, out var models))
+            if (s.Length < 5 || s[0] != "projects" || s[2] != "models" || !Guid.TryParse(s[1], out var project)
+                || !this.projects.TryGetValue(project, out var models))
             {
                 return 404;
             }
