@@ -58,7 +58,7 @@ namespace Autodesk.RevitServer.Versioning.Client
         public async Task<ModelVersionPublishResult> GetSpecificPublishedModelVersionInfo(Guid projectId, Guid modelId, int version, Func<string, int, string> signFunc,
             CancellationToken cancellationToken = default(CancellationToken))
         {
-            var uri = UriStringBuilderHelper.GetSpecificPublishedModelVersionInfo(projectId, modelId, version);
+            var uri = UriStringBuilderHelper.GetUriForSpecificPublishedModelVersion(projectId, modelId, version);
             var res = await this.CreateHttpGetTask<ModelVersionPublishResult>(uri, signFunc, cancellationToken).ConfigureAwait(false);
 
             return res;

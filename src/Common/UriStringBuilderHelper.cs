@@ -99,7 +99,7 @@ namespace Autodesk.RevitServer.Versioning.Client
             return builder.ToUri();
         }
 
-        public static Uri GetSpecificPublishedModelVersionInfo(Guid projectId, Guid modelId, int version)
+        public static Uri GetUriForSpecificPublishedModelVersion(Guid projectId, Guid modelId, int version)
         {
             var builder = CreateStringBuilder();
             builder.PathComponents.Add(UriNames.ProjectsPath);
