@@ -25,18 +25,14 @@ namespace Autodesk.RevitServer.Versioning.Client
             CancellationToken cancellationToken = default(CancellationToken))
         {
             var uri = UriStringBuilderHelper.GetUriForModelVersions(projectId, modelId, criteria);
-            var res = await this.CreateHttpGetTask<ModelHistoryQueryResult>(uri, signFunc, cancellationToken).ConfigureAwait(false);
-
-            return res;
+            return await this.CreateHttpGetTask<ModelHistoryQueryResult>(uri, signFunc, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task<HttpResponseMessage> RestoreModelVerion(Guid projectId, Guid modelId, int restoreToVer, Func<string, int, string> signFunc,
             CancellationToken cancellationToken = default(CancellationToken))
         {
             var uri = UriStringBuilderHelper.GetUriForRestoreModelVersion(projectId, modelId, restoreToVer);
-            var res = await CreateHttpDeleteTask(uri, signFunc, cancellationToken).ConfigureAwait(false);
-
-            return res;
+            return await CreateHttpDeleteTask(uri, signFunc, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task<ModelVersionPublishResult> PublishModelLatestVersionAsync(Guid projectId, Guid modelId, Func<string, int, string> signFunc,
@@ -50,18 +46,14 @@ namespace Autodesk.RevitServer.Versioning.Client
             CancellationToken cancellationToken = default(CancellationToken))
         {
             var uri = UriStringBuilderHelper.GetUriForGetAllModelPublishStatus(projectId);
-           var res = await this.CreateHttpGetTask<IDictionary<Guid, ModelVersionPublishResult>>(uri, signFunc, cancellationToken).ConfigureAwait(false);
-
-            return res;
+            return await this.CreateHttpGetTask<IDictionary<Guid, ModelVersionPublishResult>>(uri, signFunc, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task<ModelVersionPublishResult> GetSpecificPublishedModelVersionInfo(Guid projectId, Guid modelId, int version, Func<string, int, string> signFunc,
             CancellationToken cancellationToken = default(CancellationToken))
         {
             var uri = UriStringBuilderHelper.GetUriForSpecificPublishedModelVersion(projectId, modelId, version);
-            var res = await this.CreateHttpGetTask<ModelVersionPublishResult>(uri, signFunc, cancellationToken).ConfigureAwait(false);
-
-            return res;
+            return await this.CreateHttpGetTask<ModelVersionPublishResult>(uri, signFunc, cancellationToken).ConfigureAwait(false);
         }
 
         #endregion async methods

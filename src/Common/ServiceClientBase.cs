@@ -49,8 +49,7 @@ namespace Autodesk.RevitServer.Versioning.Client
 
            HandleHttpResponseMessage(response, cancellationToken);
 
-            var res = await ReadAsAsync<T>(response, cancellationToken).ConfigureAwait(false);
-            return res;
+            return await ReadAsAsync<T>(response, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -80,8 +79,7 @@ namespace Autodesk.RevitServer.Versioning.Client
 
            HandleHttpResponseMessage(response, cancellationToken);
 
-            var res = await ReadAsAsync<T>(response, cancellationToken).ConfigureAwait(false);
-            return res;
+            return await ReadAsAsync<T>(response, cancellationToken).ConfigureAwait(false);
         }
 
         protected virtual async Task<HttpResponseMessage> CreateHttpDeleteTask(Uri uri, Func<string, int, string> signFunc, CancellationToken cancellationToken)
