@@ -156,11 +156,11 @@ namespace Autodesk.RevitServer.Versioning.Client
 
         private void AddHeaders(HttpRequestMessage requestMessage, string signedRequest)
         {
-            var signedRequestId = Guid.NewGuid().ToString();
+            var requestId = Guid.NewGuid().ToString();
 
-            requestMessage.Headers.Add("x-ads-requestid", signedRequestId);
+            requestMessage.Headers.Add("x-ads-requestid", requestId);
 
-            requestMessage.Headers.Add(HttpClientHelper.HeaderXAdsCorrelationId, signedRequestId);
+            requestMessage.Headers.Add(HttpClientHelper.HeaderXAdsCorrelationId, requestId);
 
             if (VersioningClientFactory.ApiVersion != null)
             {
