@@ -22,6 +22,7 @@ namespace Autodesk.RevitServer.Versioning.Client
         /// </param>
         /// <param name="modelId">
         /// Model identity.<seealso cref="System.Guid"/>.
+        /// </param>
         /// <param name="criteria">Query criteria.</param>
         /// <param name="cancellationToken"><seealso cref="System.Threading.CancellationToken"/>.</param>
         /// <returns>Model history items.<seealso cref="System.Threading.Tasks.Task{ModelHistoryQueryResult}"/></returns>
@@ -36,6 +37,7 @@ namespace Autodesk.RevitServer.Versioning.Client
         /// </param>
         /// <param name="modelId">
         /// Model identity.<seealso cref="System.Guid"/>.
+        /// </param>
         /// <param name="restoreToVer">Restore to version.</param>
         /// <param name="cancellationToken"><seealso cref="System.Threading.CancellationToken"/>.</param>
         /// <returns></returns>
@@ -50,6 +52,7 @@ namespace Autodesk.RevitServer.Versioning.Client
         /// </param>
         /// <param name="modelId">
         /// Model identity.<seealso cref="System.Guid"/>.
+        /// </param>
         /// <param name="cancellationToken"><seealso cref="System.Threading.CancellationToken"/>.</param>
         /// <returns>
         /// RevitModel version instance.<seealso cref="System.Threading.Tasks.Task{ModelVersionPublishResult}"/>
