@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using Autodesk.RevitServer.Versioning.Client;
 using Autodesk.Bcg.Http;
 
 namespace Autodesk.RevitServer.Versioning.Client

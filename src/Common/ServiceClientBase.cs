@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Net.Http.Formatting;
 using System.Net.Http.Headers;
 using System.Threading;
-using Autodesk.RevitServer.Versioning.Client;
 using Autodesk.RevitServer.Versioning.Client.ObjectModel;
 using Autodesk.Bcg.Http;
 

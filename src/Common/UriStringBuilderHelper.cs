@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using Autodesk.RevitServer.Versioning.Client;
 using Autodesk.RevitServer.Versioning.Client.ObjectModel;
 using Autodesk.Bcg.Http;
 
